@@ -4,7 +4,6 @@ using GTFO.API.Utilities;
 using HarmonyLib;
 using Il2CppInterop.Runtime.Injection;
 using MeltdownReactor.Json;
-using MeltdownReactor.Json.PartialData;
 using MeltdownReactor.ReactorData;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,3 @@
-using BepInEx.Unity.IL2CPP.Utils;
 using ChainedPuzzles;
 using GameData;
 using GTFO.API;
@@ -6,7 +5,7 @@ using LevelGeneration;
 using Localization;
 using System.Linq;
 using UnityEngine;
-using static MeltdownReactor.ReactorData;
+using MeltdownReactor.ReactorData;
 
 namespace MeltdownReactor;
 public class MeltdownReactor : MonoBehaviour

@@ -2,7 +2,7 @@ using BepInEx.Logging;
 
 namespace MeltdownReactor;
 
-internal static class MeltdownReactorLogger
+internal static class StandaloneLogger
 {
     private static readonly ManualLogSource _logger = Logger.CreateLogSource("MeltdownReactor");
 
