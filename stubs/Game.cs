@@ -375,11 +375,11 @@ namespace LevelGeneration
 
         /// <summary>A typed command arrives here; the game's handling starts the puzzles set for it.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void ReceiveCommand(TERM_Command command, string inputLine, string param1, string param2)
+        public void ReceiveCommand(TERM_Command cmd, string inputLine, string param1, string param2)
         {
             foreach (var (key, puzzle) in m_terminal.m_commandPuzzles)
             {
-                if (key.Command == command) puzzle.IsActive = true;
+                if (key.Command == cmd) puzzle.IsActive = true;
             }
         }
 

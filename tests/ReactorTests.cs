@@ -119,6 +119,31 @@ public class ReactorTests
     }
 
     [Fact]
+    public void ReactorCooldownAnswersNotReadyWrongTerminalAndCorrect()
+    {
+        var level = Enter(new() { ObjectiveDataID = Id, MeltdownWaveIndices = [1, 2] });
+        LG_ComputerTerminal wave2 = level.Terminals[4], wave3 = level.Terminals[6];
+        Assert.Null(wave2.GetLocalLog("REACTOR_WAVE2.LOG"));
+        Assert.DoesNotContain(TERM_Command.ReactorVerify, level.Reactor.m_terminal.m_hiddenCommands);
+
+        Assert.Equal("The reactor is not ready for cooling.", Type(wave2, "REACTOR_COOLDOWN"));
+        level.Reactor.m_stateReplicator.State = new() { status = eReactorStatus.Startup_waitForVerify, stateCount = 2 };
+        Assert.Equal("Cooling rejected: wrong terminal for this wave.", Type(wave3, "REACTOR_COOLDOWN"));
+        Assert.Equal(eReactorStatus.Startup_waitForVerify, level.Reactor.m_currentState.status);
+        Assert.Equal("Cooling confirmed.", Type(wave2, "REACTOR_COOLDOWN"));
+        Assert.Equal((eReactorStatus.Startup_intro, 3), (level.Reactor.m_currentState.status, level.Reactor.m_currentWaveCount));
+
+        level = Enter(new() { ObjectiveDataID = Id, MeltdownWaveIndices = [0, 1, 2, 3] });
+        Assert.Contains(TERM_Command.ReactorVerify, level.Reactor.m_terminal.m_hiddenCommands);
+    }
+
+    private static string Type(LG_ComputerTerminal terminal, string line)
+    {
+        Assert.True(terminal.m_command.TypeLine(line));
+        return terminal.m_command.m_outputLines[^1];
+    }
+
+    [Fact]
     public void DestroyedComponentIgnoresLaterLevelEntries()
     {
         var level = Enter(new() { ObjectiveDataID = Id, StartupOnDrop = true });
