@@ -150,6 +150,11 @@ public class MeltdownReactor : MonoBehaviour
         {
             BuildReactorTerminalPassword();
         }
+
+        if (overrideData.ReactorTerminal != null)
+        {
+            BuildReactorTerminalCustomCommands();
+        }
     }
 
     /// <summary>
@@ -323,6 +328,36 @@ public class MeltdownReactor : MonoBehaviour
         {
             terminal.TrySyncSetCommandHidden(TERM_Command.ReactorVerify);
         }
+    }
+
+    /// <summary>
+    /// A custom command typed on the reactor terminal runs at once the events that no chained puzzle
+    /// holds (no puzzle of their own and no earlier one in the command, the inverse of the wiring in
+    /// BuildReactorTerminalCustomCommands) and prints its post-command outputs. Returns false when the
+    /// command is not one of the reactor terminal's custom commands.
+    /// </summary>
+    internal bool TryRunCustomCommand(TERM_Command command)
+    {
+        if (commandEventMap == null || !commandEventMap.TryGetValue(command, out var eventDataList))
+        {
+            return false;
+        }
+        var terminal = ChainedReactor.m_terminal;
+        bool heldByPuzzle = false;
+        for (int i = 0; i < eventDataList.Count; i++)
+        {
+            ChainedPuzzleInstance chainedPuzzleInstance = null;
+            heldByPuzzle |= terminal.TryGetChainPuzzleForCommand(command, i, ref chainedPuzzleInstance) && chainedPuzzleInstance != null;
+            if (!heldByPuzzle && eventDataList[i] != null)
+            {
+                WardenObjectiveManager.CheckAndExecuteEventsOnTrigger(eventDataList[i], eWardenObjectiveEventTrigger.None, true, 0f);
+            }
+        }
+        foreach (var output in commandPostOutputMap[command])
+        {
+            terminal.m_command.AddOutput(output.Output.ToString());
+        }
+        return true;
     }
 
     /// <summary>

@@ -137,6 +137,28 @@ public class ReactorTests
         Assert.Contains(TERM_Command.ReactorVerify, level.Reactor.m_terminal.m_hiddenCommands);
     }
 
+    [Fact]
+    public void CustomCommandRunsFreeEventsAtOnceAndHeldOnesWhenItsPuzzleIsSolved()
+    {
+        var (open, sound, lightsOff) = (eWardenObjectiveEventType.OpenSecurityDoor, eWardenObjectiveEventType.PlaySound, eWardenObjectiveEventType.AllLightsOff);
+        var vent = new CustomTerminalCommand
+        {
+            Command = "VENT_COOLANT",
+            CommandEvents = [new() { Type = open }, new() { Type = sound, ChainPuzzle = StandInLevel.ChainedPuzzleID }, new() { Type = lightsOff }], PostCommandOutputs = [new() { Output = new() { UntranslatedText = "Venting coolant" } }]
+        };
+        var spares = Enumerable.Range(0, 5).Select(i => new CustomTerminalCommand { Command = "SPARE_" + i });
+        var level = Enter(new() { ObjectiveDataID = Id, ReactorTerminal = new() { UniqueCommands = [vent, .. spares] } });
+        Assert.Contains("MeltdownReactor >> LG_ComputerTerminal: Could not get any more unique command slots", Host.Log);
+
+        WardenObjectiveManager.ExecutedEvents.Clear();
+        Assert.Equal("Venting coolant", Type(level.Reactor.m_terminal, "vent_coolant"));
+        Assert.Equal(new[] { open }, WardenObjectiveManager.ExecutedEvents.Select(e => e.Type));
+        var puzzle = level.Reactor.m_terminal.m_commandPuzzles.Values.Single();
+        Assert.True(puzzle.IsActive);
+        puzzle.Solve();
+        Assert.Equal(new[] { open, sound, lightsOff }, WardenObjectiveManager.ExecutedEvents.Select(e => e.Type));
+    }
+
     private static string Type(LG_ComputerTerminal terminal, string line)
     {
         Assert.True(terminal.m_command.TypeLine(line));
