@@ -28,13 +28,17 @@ namespace GTFO.API.Utilities
         internal LiveEditListener(string path, string filter, bool includeSubDirectories)
         {
             m_watcher = new FileSystemWatcher(path, filter) { IncludeSubdirectories = includeSubDirectories };
-            m_watcher.Changed += (_, e) =>
-            {
-                // As in the game, an exception in a handler is logged and does not end the program.
-                try { FileChanged?.Invoke(new LiveEditEventArgs { FullPath = e.FullPath }); }
-                catch (Exception ex) { Console.WriteLine($"[Error  :GTFO.API] LiveEdit handler failed: {ex.Message}"); }
-            };
+            // A file written in place, or saved by renaming a temporary file over it, counts as changed.
+            m_watcher.Changed += (_, e) => OnFileChanged(e.FullPath);
+            m_watcher.Renamed += (_, e) => OnFileChanged(e.FullPath);
             m_watcher.EnableRaisingEvents = true;
+        }
+
+        private void OnFileChanged(string fullPath)
+        {
+            // As in the game, an exception in a handler is logged and does not end the program.
+            try { FileChanged?.Invoke(new LiveEditEventArgs { FullPath = fullPath }); }
+            catch (Exception ex) { Console.WriteLine($"[Error  :GTFO.API] LiveEdit handler failed: {ex.Message}"); }
         }
     }
 
