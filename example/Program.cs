@@ -76,15 +76,12 @@ for (int wave = 1; wave <= reactor.m_waveCountMax; wave++)
 Console.WriteLine($"Reactor: {reactor.m_currentState.status}");
 
 // 7. The reactor terminal's custom commands, and their puzzles.
-foreach (var (name, _) in reactor.m_terminal.m_command.m_commands.Values.Where(c => c.Name != "REACTOR_COOLDOWN").ToList())
+foreach (var (name, _) in reactor.m_terminal.m_command.m_commands.Values.Where(c => !c.Name.StartsWith("REACTOR_")).ToList())
 {
-    if (!name.StartsWith("REACTOR_"))
-    {
-        Console.WriteLine();
-        WardenObjectiveManager.ExecutedEvents.Clear();
-        Type(reactor.m_terminal, name);
-        PrintEvents("at once");
-    }
+    Console.WriteLine();
+    WardenObjectiveManager.ExecutedEvents.Clear();
+    Type(reactor.m_terminal, name);
+    PrintEvents("at once");
 }
 foreach (var ((command, _), puzzle) in reactor.m_terminal.m_commandPuzzles.Where(p => p.Value.IsActive))
 {

@@ -10,11 +10,7 @@ public static class Utils
     /// </summary>
     public static LG_ComputerTerminal? FindTerminalWithTerminalSerial(this string serial, eDimensionIndex dimensionIndex, LG_LayerType layerType, eLocalZoneIndex localIndex)
     {
-        if (!Builder.CurrentFloor.TryGetZoneByLocalIndex(dimensionIndex, layerType, localIndex, out var zone) || zone == null)
-        {
-            return null;
-        }
-        return zone.TerminalsSpawnedInZone.FirstOrDefault(terminal => terminal.ItemKey.Equals(serial, StringComparison.InvariantCultureIgnoreCase));
+        return TerminalsInZone(dimensionIndex, layerType, localIndex).FirstOrDefault(terminal => terminal.ItemKey.Equals(serial, StringComparison.InvariantCultureIgnoreCase));
     }
 
     /// <summary>
@@ -22,10 +18,18 @@ public static class Utils
     /// </summary>
     public static LG_ComputerTerminal? SelectTerminalFromSelectionData(TerminalZoneSelectionData selection)
     {
-        if (!Builder.CurrentFloor.TryGetZoneByLocalIndex(selection.DimensionIndex, selection.LayerType, selection.LocalIndex, out var zone) || zone == null)
+        return TerminalsInZone(selection.DimensionIndex, selection.LayerType, selection.LocalIndex).ElementAtOrDefault(selection.TerminalIndex);
+    }
+
+    /// <summary>
+    /// The terminals spawned in that zone; none when the zone is not found.
+    /// </summary>
+    private static List<LG_ComputerTerminal> TerminalsInZone(eDimensionIndex dimensionIndex, LG_LayerType layerType, eLocalZoneIndex localIndex)
+    {
+        if (!Builder.CurrentFloor.TryGetZoneByLocalIndex(dimensionIndex, layerType, localIndex, out var zone) || zone == null)
         {
-            return null;
+            return new();
         }
-        return zone.TerminalsSpawnedInZone.ElementAtOrDefault(selection.TerminalIndex);
+        return zone.TerminalsSpawnedInZone;
     }
 }

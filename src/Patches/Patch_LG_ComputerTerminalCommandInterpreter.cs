@@ -22,7 +22,7 @@ internal static class Patch_LG_ComputerTerminalCommandInterpreter
             return true;
         }
         var reactor = meltdownReactor.ChainedReactor;
-        if (terminal == reactor.m_terminal && meltdownReactor.TryRunCustomCommand(cmd) || cmd != TERM_Command.UniqueCommand5)
+        if ((terminal == reactor.m_terminal && meltdownReactor.TryRunCustomCommand(cmd)) || cmd != TERM_Command.UniqueCommand5)
         {
             return true;
         }
