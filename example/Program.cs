@@ -59,9 +59,10 @@ if (reactor.m_currentState.status == eReactorStatus.Inactive_Idle)
 for (int wave = 1; wave <= reactor.m_waveCountMax; wave++)
 {
     Console.WriteLine($"\nWave {wave}:");
-    Frame(eReactorStatus.Startup_intro, wave, 0.5f);
+    Clock.Time += 1f;
+    level.Frame(eReactorStatus.Startup_intro, wave, 0.5f);
     Console.WriteLine($"  intro, half way: prop lights {level.Lights[0].m_color} and {level.Lights[1].m_color}, other light {level.Lights[2].m_color}");
-    Frame(eReactorStatus.Startup_waitForVerify, wave, 0f);
+    level.Frame(eReactorStatus.Startup_waitForVerify, wave);
     Console.WriteLine($"  HUD: {reactor.m_guiMessage} (timer {(reactor.m_guiPrintTimer ? "shown" : "hidden")})");
     foreach (var terminal in cooldownTerminals)
     {
@@ -103,13 +104,6 @@ void Type(LevelGeneration.LG_ComputerTerminal terminal, string line)
     var known = terminal.m_command.TypeLine(line);
     var output = known ? terminal.m_command.m_outputLines.Skip(printed) : [$"'{line}' is not a command here"];
     Console.WriteLine($"  {terminal.ItemKey}> {line}: {string.Join(" / ", output)}");
-}
-
-void Frame(eReactorStatus status, int wave, float progress)
-{
-    reactor.m_stateReplicator.State = new() { status = status, stateCount = wave, stateProgress = progress };
-    Clock.Time += 1f;
-    reactor.gameObject.SendMessage("LateUpdate");
 }
 
 void PrintEvents(string when)

@@ -92,6 +92,14 @@ public class StandInLevel
         GameStateManager.CurrentStateName = eGameStateName.Generating;
     }
 
+    /// <summary>The host's frame: the reactor takes that state, then its components' LateUpdate runs. Returns the HUD message.</summary>
+    public string Frame(eReactorStatus status, int wave, float progress = 0f)
+    {
+        Reactor.m_stateReplicator.State = new() { status = status, stateCount = wave, stateProgress = progress };
+        Reactor.gameObject.SendMessage("LateUpdate");
+        return Reactor.m_guiMessage;
+    }
+
     private LG_ComputerTerminal NewTerminal(uint serial, LG_Zone zone)
     {
         var terminal = new LG_ComputerTerminal { m_serialNumber = serial, SpawnNode = new() { m_zone = zone } };

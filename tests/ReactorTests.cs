@@ -30,13 +30,6 @@ public class ReactorTests
 
     private static MeltdownReactor? Component(StandInLevel level) => level.Reactor.GetComponent<MeltdownReactor>();
 
-    private static string Frame(StandInLevel level, eReactorStatus status, int wave, float progress = 0f)
-    {
-        level.Reactor.m_stateReplicator.State = new() { status = status, stateCount = wave, stateProgress = progress };
-        level.Reactor.gameObject.SendMessage("LateUpdate");
-        return level.Reactor.m_guiMessage;
-    }
-
     [Fact]
     public void BuildAttachesTheComponentOnlyToOverriddenObjectives()
     {
@@ -75,10 +68,10 @@ public class ReactorTests
         var level = Enter(new() { ObjectiveDataID = Id, MeltdownWaveIndices = [1], InfiniteWaveIndices = [2] });
         Assert.Null(level.Terminals[6].GetLocalLog("REACTOR_WAVE3.LOG"));
 
-        Assert.Equal("WAVE 2/4: confirm cooling with REACTOR_COOLDOWN on <color=orange>TERMINAL_120</color>", Frame(level, eReactorStatus.Startup_waitForVerify, 2));
+        Assert.Equal("WAVE 2/4: confirm cooling with REACTOR_COOLDOWN on <color=orange>TERMINAL_120</color>", level.Frame(eReactorStatus.Startup_waitForVerify, 2));
         Assert.True(level.Reactor.m_guiPrintTimer);
-        Assert.Equal("WAVE 3/4: the reactor will not settle, hold out", Frame(level, eReactorStatus.Startup_waitForVerify, 3));
-        Assert.Equal("WAVE 4/4: verify with code <color=orange>HEAT-51</color>", Frame(level, eReactorStatus.Startup_waitForVerify, 4));
+        Assert.Equal("WAVE 3/4: the reactor will not settle, hold out", level.Frame(eReactorStatus.Startup_waitForVerify, 3));
+        Assert.Equal("WAVE 4/4: verify with code <color=orange>HEAT-51</color>", level.Frame(eReactorStatus.Startup_waitForVerify, 4));
         Assert.False(level.Reactor.m_guiPrintTimer);
     }
 
@@ -89,13 +82,13 @@ public class ReactorTests
         var low = ColorExt.Hex("#23E4F2") * 2.5f;
         var high = ColorExt.Hex("#F63838") * 12.0f;
 
-        Frame(level, eReactorStatus.Startup_intro, 1, 0.5f);
+        level.Frame(eReactorStatus.Startup_intro, 1, 0.5f);
         Assert.Equal(Color.Lerp(low, high, 0.5f), level.Lights[0].m_color);
         Assert.Equal(default, level.Lights[2].m_color);
-        Frame(level, eReactorStatus.Startup_intro, 1, 1f);
+        level.Frame(eReactorStatus.Startup_intro, 1, 1f);
         Assert.Equal(Color.Lerp(low, high, 0.5f), level.Lights[1].m_color);
         Clock.Time += 0.2f;
-        Frame(level, eReactorStatus.Startup_intro, 1, 1f);
+        level.Frame(eReactorStatus.Startup_intro, 1, 1f);
         Assert.Equal(Color.Lerp(low, high, 1f), level.Lights[1].m_color);
     }
 
