@@ -444,9 +444,8 @@ public class MeltdownReactor : MonoBehaviour
         var waveIndex = ChainedReactor.m_currentWaveCount - 1;
         if (waveIndex < 0) return;
 
-        // 43200 seconds is 12 hours. The result is passed to SetGUIMessage together with the
-        // message.
-        var hideTimer = ChainedReactor.m_currentWaveData.Verify < HIDE_TIMER_THRESHOLD;
+        // 43200 seconds is 12 hours. Shorter waves show their timer with the message.
+        var showTimer = ChainedReactor.m_currentWaveData.Verify < HIDE_TIMER_THRESHOLD;
         // Only the wait-for-verify phase gets custom text. Other phases keep the game's own
         // messages.
         if (status is eReactorStatus.Startup_waitForVerify)
@@ -463,7 +462,7 @@ public class MeltdownReactor : MonoBehaviour
                 ChainedReactor.SetGUIMessage(true,
                     FormatText(VerifyTextID, ChainedReactor.m_currentWaveCount, ChainedReactor.m_waveCountMax, $"<color=orange>{terminalName}</color>"),
                     ePUIMessageStyle.Warning,
-                    hideTimer,
+                    showTimer,
                     $"<size=125%>{Text.Get(1104)}", "</size>");
             }
             else if (infiniteWaveIndices.Contains(waveIndex))
@@ -471,7 +470,7 @@ public class MeltdownReactor : MonoBehaviour
                 ChainedReactor.SetGUIMessage(true,
                     string.Format(Text.Get(InfiniteWaveVerifyTextID), ChainedReactor.m_currentWaveCount, ChainedReactor.m_waveCountMax),
                     ePUIMessageStyle.Warning,
-                    hideTimer,
+                    showTimer,
                     $"<size=125%>{Text.Get(1104)}", "</size>");
             }
             else
@@ -481,7 +480,7 @@ public class MeltdownReactor : MonoBehaviour
                     ChainedReactor.SetGUIMessage(true,
                         Text.Format(1103, ChainedReactor.m_currentWaveCount, ChainedReactor.m_waveCountMax, $"<color=orange>{ChainedReactor.m_currentWaveData.VerificationTerminalSerial}</color>"),
                         ePUIMessageStyle.Warning,
-                        hideTimer,
+                        showTimer,
                         $"<size=125%>{Text.Get(1104)}", "</size>");
                 }
                 else
@@ -489,7 +488,7 @@ public class MeltdownReactor : MonoBehaviour
                     ChainedReactor.SetGUIMessage(true,
                         Text.Format(1105, ChainedReactor.m_currentWaveCount, ChainedReactor.m_waveCountMax, $"<color=orange>{ChainedReactor.CurrentStateOverrideCode}</color>"),
                         ePUIMessageStyle.Warning,
-                        hideTimer,
+                        showTimer,
                         $"<size=125%>{Text.Get(1104)}", "</size>");
                 }
             }
