@@ -556,15 +556,15 @@ public class MeltdownReactor : MonoBehaviour
     private void BuildReactorTerminalPassword()
     {
         LG_ComputerTerminal terminal = ChainedReactor.m_terminal;
-        var reactorPasword = overrideData.ReactorTerminal.TerminalPassword;
+        var reactorPassword = overrideData.ReactorTerminal.TerminalPassword;
 
-        if (!reactorPasword.GeneratePassword)
+        if (!reactorPassword.GeneratePassword)
         {
-            terminal.LockWithPassword(reactorPasword.Password, new string[] { "" });
+            terminal.LockWithPassword(reactorPassword.Password, new string[] { "" });
             return;
         }
 
-        if (reactorPasword.TerminalZoneSelectionDatas.Count <= 0)
+        if (reactorPassword.TerminalZoneSelectionDatas.Count <= 0)
         {
             MeltdownReactorLogger.Error("Tried to generate a password for terminal " + terminal.PublicName + " with no " + typeof(TerminalZoneSelectionData).Name + "!! This is not allowed.");
             return;
@@ -572,15 +572,15 @@ public class MeltdownReactor : MonoBehaviour
 
         string validCharacters = SerialGenerator.GetCodeWord();
 
-        string? curHintText = reactorPasword.PasswordHintText;
+        string? curHintText = reactorPassword.PasswordHintText;
         string? tempHintText = "<b>[Forgot your password?]</b> Backup security key(s) located in logs on ";
 
-        int passwordParts = reactorPasword.PasswordPartCount;
+        int passwordParts = reactorPassword.PasswordPartCount;
 
         //If the pass is not divisible by the # of parts across all terminals, revert to config#1.
         if (validCharacters.Length % passwordParts != 0)
         {
-            MeltdownReactorLogger.Error($"Build() password.Length ({validCharacters.Length}) not divisible by passwordParts ({reactorPasword.PasswordPartCount}). Defaulting to 1.");
+            MeltdownReactorLogger.Error($"Build() password.Length ({validCharacters.Length}) not divisible by passwordParts ({reactorPassword.PasswordPartCount}). Defaulting to 1.");
             passwordParts = 1;
         }
 
@@ -595,7 +595,7 @@ public class MeltdownReactor : MonoBehaviour
         }
 
         string tempPassStr = "";
-        if (reactorPasword.ShowPasswordPartPositions)
+        if (reactorPassword.ShowPasswordPartPositions)
         {
             // There is one dash per character of a chunk. Because all chunks have equal length,
             // this block stands in for any hidden part.
@@ -610,16 +610,16 @@ public class MeltdownReactor : MonoBehaviour
         {
             // Parts cycle through the selection lists. With 2 lists and 3 parts, parts 0 and 2 use
             // list 0.
-            int terminalZoneSelectionIndex = i % reactorPasword.TerminalZoneSelectionDatas.Count;
-            int terminalDataIndex = Builder.SessionSeedRandom.Range(0, reactorPasword.TerminalZoneSelectionDatas[terminalZoneSelectionIndex].Count, "NO_TAG");
+            int terminalZoneSelectionIndex = i % reactorPassword.TerminalZoneSelectionDatas.Count;
+            int terminalDataIndex = Builder.SessionSeedRandom.Range(0, reactorPassword.TerminalZoneSelectionDatas[terminalZoneSelectionIndex].Count, "NO_TAG");
 
-            LG_ComputerTerminal randomTerminalFromSelectionData = Utils.SelectTerminalFromSelectionData(reactorPasword.TerminalZoneSelectionDatas[terminalZoneSelectionIndex][terminalDataIndex]);
+            LG_ComputerTerminal randomTerminalFromSelectionData = Utils.SelectTerminalFromSelectionData(reactorPassword.TerminalZoneSelectionDatas[terminalZoneSelectionIndex][terminalDataIndex]);
             if (randomTerminalFromSelectionData != null)
             {
                 //--- Build the temp password (placeholder dashes before/after the actual component.)
                 string str = "";
                 string curPassPart;
-                if (reactorPasword.ShowPasswordPartPositions)
+                if (reactorPassword.ShowPasswordPartPositions)
                 {
                     // With 3 parts of length 2, part index 1 renders as "--xx--", showing where it
                     // sits in the full password.
@@ -640,7 +640,7 @@ public class MeltdownReactor : MonoBehaviour
                 }
 
                 string keycode;
-                if (!reactorPasword.ShowPasswordPartPositions)
+                if (!reactorPassword.ShowPasswordPartPositions)
                 {
                     // Without position display the key number is random, so the file name gives no
                     // hint of order.
@@ -687,7 +687,7 @@ public class MeltdownReactor : MonoBehaviour
         string? hintTextBuilt = $"{tempHintText}.";
 
         // The optional third hint line reveals the full password length.
-        if (reactorPasword.ShowPasswordLength)
+        if (reactorPassword.ShowPasswordLength)
         {
             terminal.LockWithPassword(validCharacters, new string[]
             {
