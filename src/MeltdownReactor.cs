@@ -217,8 +217,8 @@ public class MeltdownReactor : MonoBehaviour
             }
             // The index is derived from the session seed, so every client picks the same terminal
             // in the target zone without any network sync.
-            int waveIndex = seedMod % targetZone.TerminalsSpawnedInZone.Count;
-            var target = targetZone.TerminalsSpawnedInZone[waveIndex];
+            int terminalIndex = seedMod % targetZone.TerminalsSpawnedInZone.Count;
+            var target = targetZone.TerminalsSpawnedInZone[terminalIndex];
             var logName = waveData.VerificationTerminalFileName.ToUpperInvariant();
             var logData = terminal.GetLocalLog(logName);
             if (logData == null)
