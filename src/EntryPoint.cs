@@ -61,10 +61,10 @@ public class EntryPoint : BasePlugin
         }
         // The last argument is true, so edits are watched in subfolders too, matching the
         // recursive load above.
-        listener = GTFO.API.Utilities.LiveEdit.CreateListener(REACTOR_OVERRIDE_DATA_PATH, "*.json", true);
+        listener = LiveEdit.CreateListener(REACTOR_OVERRIDE_DATA_PATH, "*.json", true);
         listener.FileChanged += (e) => {
             MeltdownReactorLogger.Warning($"LiveEdit File Changed: {e.FullPath}.");
-            GTFO.API.Utilities.LiveEdit.TryReadFileContent(e.FullPath, (content) => {
+            LiveEdit.TryReadFileContent(e.FullPath, (content) => {
                 var data = JSON.Deserialize<ReactorOverrideData>(content);
                 // A reload may replace existing entries but never add one, so an edit that changes
                 // the ID, or a new file, is rejected.

@@ -755,13 +755,11 @@ public class MeltdownReactor : MonoBehaviour
             }
         }
 
-        // The loop walks UniqueCommand1 through UniqueCommand5 by their numeric values, which fit
-        // in a byte.
+        // The loop walks UniqueCommand1 through UniqueCommand5 by their numeric values.
         for (int index = (int)TERM_Command.UniqueCommand1; index <= (int)TERM_Command.UniqueCommand5; index++)
         {
-            TERM_Command key = (TERM_Command)((byte)index);
-            List<WardenObjectiveEventData> eventDataList;
-            if (commandEventMap.TryGetValue(key, out eventDataList) && eventDataList != null)
+            TERM_Command key = (TERM_Command)index;
+            if (commandEventMap.TryGetValue(key, out var eventDataList) && eventDataList != null)
             {
                 ChainedPuzzleInstance chainedPuzzleToTrigger = null;
                 for (int pIndex = 0; pIndex < eventDataList.Count; pIndex++)
@@ -797,6 +795,5 @@ public class MeltdownReactor : MonoBehaviour
             }
         }
         MeltdownReactorLogger.Warning("CustomCommand built!");
-        return;
     }
 }
